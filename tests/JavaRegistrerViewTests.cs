@@ -117,5 +117,45 @@ namespace Be.Velsatra.Tests
 			Assert.Equal( moved, registered( jdkKey, "11.0.2" ) );
 			Assert.StartsWith( "JDK: \n   version: 11.0.2\n   dir: " + moved + "\n", this.find<Label>( "definedValuesTxt" ).Text );
 		}
+		
+		[Fact]
+		public void ChangeFillsTheFieldOnlyOnOk()
+		{
+			this.openView( "/env/jdk", "/env/jre" );
+			foreach( string kit in new string[] { "jdk", "jre" } )
+			{
+				TextBox field = this.find<TextBox>( kit + "RealDirTF" );
+				field.Text = "/typed/" + kit;
+				this.closeChooserWith( DialogResult.Cancel, kit + "RealDirBtn" );
+				Assert.Equal( "/typed/" + kit, field.Text );
+				
+				this.closeChooserWith( DialogResult.OK, kit + "RealDirBtn" );
+				Assert.Equal( "/env/" + kit, field.Text );
+			}
+		}
+		
+		/// <summary>
+		/// Clicks a "change..." button and closes the folder chooser it opens with the given result.
+		/// </summary>
+		private void closeChooserWith( DialogResult result, string buttonName )
+		{
+			Timer timer = new Timer();
+			timer.Interval = 300;
+			timer.Tick += delegate
+			{
+				foreach( Form form in Application.OpenForms )
+				{
+					if( form != this.view )
+					{
+						timer.Stop();
+						form.DialogResult = result;
+						return;
+					}
+				}
+			};
+			timer.Start();
+			this.find<Button>( buttonName ).PerformClick();
+			timer.Dispose();
+		}
 	}
 }
